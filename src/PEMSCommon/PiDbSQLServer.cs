@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using Shader.Loger;
 
 namespace PEMSCommon
 {

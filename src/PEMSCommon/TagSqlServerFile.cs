@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using DataDealHelper.Config;
 
 namespace PEMSCommon
 {

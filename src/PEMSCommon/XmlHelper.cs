@@ -72,7 +72,7 @@ namespace PEMSCommon
                     }
                     InstallConfig.ItemEntity.Add(itemEntity);
                 }
-                InstallConfig.ItemEntity.OrderBy(d => d.SetupNo).ToList();
+                InstallConfig.ItemEntity = InstallConfig.ItemEntity.OrderBy(d => d.SetupNo).ToList();
             }
             catch (Exception ex)
             {
