@@ -44,9 +44,15 @@ mysql --no-defaults -uroot --socket="$work/mysql.sock" -e "
   create or replace user root@'127.0.0.1' identified by '$PEMS_MYSQL_PWD';
   grant all on *.* to root@'127.0.0.1' with grant option;"
 
+# The SQL Server stand-in (stubs/sqlserver) in a throwaway folder.
+export PEMS_SQLSERVER_PORT=$(free_port) PEMS_SQLSERVER_PWD=Pems-Test-1 PEMS_SQLSERVER_DIR="$work/sqlserver"
+python3 stubs/sqlserver/sqlserver.py --port "$PEMS_SQLSERVER_PORT" --folder "$PEMS_SQLSERVER_DIR" --password "$PEMS_SQLSERVER_PWD" &
+pids+=($!)
+wait_for 30 bash -c "echo > /dev/tcp/127.0.0.1/$PEMS_SQLSERVER_PORT"
+
 # Stand-ins on PATH, a throwaway machine registry, and a zone with an offset for the time tests.
 export PATH="$root/stubs:$PATH"
 export MONO_REGISTRY_PATH="$work/registry"
 export TZ=Asia/Shanghai
 
-dotnet test tests/PEMSCommon.Tests
+dotnet test tests/PEMSCommon.Tests "$@"

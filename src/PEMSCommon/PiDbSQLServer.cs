@@ -174,7 +174,7 @@ namespace PEMSCommon
                     return Tuple.Create(eCustomDataType.String, type, constructorInfo, genericTypes);
 
                 // 检验是否是基础数据类型
-                if (type.IsValueType)
+                if (type.IsValueType && Nullable.GetUnderlyingType(type) == null)
                     return Tuple.Create(eCustomDataType.Value, type, constructorInfo, genericTypes);
 
                 // 检验是否是可空数值类型 
