@@ -166,5 +166,62 @@ namespace PEMSCommon.Tests
                 db.DropDB(other);
             }
         }
+    
+        [Fact]
+        public void BackupIsRestoredOverTheDatabase()
+        {
+            string bak = @"C:\backup\" + name + ".bak";
+            Assert.True(db.BackupDB(name, bak));
+            Assert.True(File.Exists(Local(bak)));
+            pi.Query(typeof(string), "delete from Meter");
+            Assert.True(db.RestoreDB(name, bak));
+            Assert.Equal(new object[] { 3 }, pi.Query(typeof(int), "select count(*) from Meter"));
+            Assert.Contains(name, db.GetAllDataBase().Cast<string>());
+        }
+
+        [Fact]
+        public void DataFileStorePathIsTheDataFileFolder()
+        {
+            // Mono's Path.GetFullPath takes C:\data\x.mdf for a relative path and puts the current
+            // folder before it; the folder part is then cut at the last backslash.
+            string path = PiDbSQLServer.GetDataFileStorePath(string.Format("Server={0};Database={1};User ID=sa;Password={2}", Server, name, Pwd));
+            Assert.Equal(Path.Combine(Environment.CurrentDirectory, @"C:\data"), path);
+            Assert.Equal("", PiDbSQLServer.GetDataFileStorePath(string.Format("Server={0};User ID=sa;Password=wrong", Server)));
+        }
+
+        [Fact]
+        public void ServerFoldersAndDrivesAreListed()
+        {
+            string tree = @"C:\tree\" + name;
+            Directory.CreateDirectory(Local(tree + @"\folder"));
+            File.WriteAllText(Local(tree + @"\file.txt"), "x");
+            var entries = pi.Query_SubDirs(tree).OrderBy(e => e.subdirectory).ToList();
+            Assert.Equal(new[] { "file.txt", "folder" }, entries.Select(e => e.subdirectory));
+            Assert.True(entries[0].UI_IsFile && !entries[0].UI_IsDir);
+            Assert.True(entries[1].UI_IsDir && !entries[1].UI_IsFile);
+
+            Assert.Equal(new[] { @"C:\" }, pi.Query_Roots());
+            var root = pi.Query_RootsEx().Single();
+            Assert.True(root.subdirectory == "C:" && root.UI_IsDir);
+            var free = pi.Query_FreeSpace().Single();
+            Assert.Equal("C", free.Item1);
+            Assert.True(free.Item2 > 0);
+        }
+
+        [Fact]
+        public void CommandsRunWithXpCmdshellSwitchedOnOnlyForThem()
+        {
+            string dir = @"C:\tree\" + name + @"\made";
+            Directory.CreateDirectory(Local(@"C:\tree\" + name));
+            Assert.True(pi.CreateDir(dir));
+            Assert.True(Directory.Exists(Local(dir)));
+            Assert.Null(pi.Query(typeof(string), "EXEC xp_cmdshell 'echo on'"));
+
+            var created = pi.DiskMapCreate("Z", @"\\server\share", "user", "pwd");
+            Assert.Contains("net", Assert.Single(created));
+            var deleted = pi.DiskMapDelete("Z:");
+            Assert.Contains("net", Assert.Single(deleted));
+            Assert.Null(pi.Query(typeof(string), "EXEC xp_cmdshell 'echo on'"));
+        }
     }
 }
