@@ -473,50 +473,18 @@ def result_set(columns, rows):
     return b''.join(out)
 
 
-def read_plp(b, pos):
-    total = struct.unpack_from('<Q', b, pos)[0]
-    pos += 8
-    if total == 0xFFFFFFFFFFFFFFFF:
-        return None, pos
-    data = b''
-    while True:
-        n = struct.unpack_from('<I', b, pos)[0]
-        pos += 4
-        if n == 0:
-            return data, pos
-        data, pos = data + b[pos:pos + n], pos + n
-
-
 def read_value(b, pos):
-    """One RPC parameter value: TYPE_INFO, then the value."""
+    """One RPC parameter value, of the types SqlClient sends for int and string values: TYPE_INFO,
+    then the value."""
     t = b[pos]
-    pos += 1
-    if t in (0x26, 0x68, 0x6D):  # INTN, BITN, FLTN
-        n = b[pos + 1]
-        raw, pos = b[pos + 2:pos + 2 + n], pos + 2 + n
-        if n == 0:
-            return None, pos
-        if t == 0x6D:
-            return struct.unpack('<d' if n == 8 else '<f', raw)[0], pos
-        return int.from_bytes(raw, 'little', signed=t == 0x26), pos
-    if t in (0x6A, 0x6C):  # DECIMALN, NUMERICN
-        scale, n = b[pos + 2], b[pos + 3]
-        raw, pos = b[pos + 4:pos + 4 + n], pos + 4 + n
-        if n == 0:
-            return None, pos
-        value = int.from_bytes(raw[1:], 'little') * (1 if raw[0] else -1)
-        return (value / 10 ** scale if scale else value), pos
-    if t in (0xE7, 0xEF, 0xA7, 0xAF, 0xA5, 0xAD):  # NVARCHAR, NCHAR, VARCHAR, CHAR, VARBINARY, BINARY
-        maxlen = struct.unpack_from('<H', b, pos)[0]
-        pos += 2 if t in (0xA5, 0xAD) else 7
-        if maxlen == 0xFFFF:
-            raw, pos = read_plp(b, pos)
-        else:
-            n = struct.unpack_from('<H', b, pos)[0]
-            raw, pos = (None, pos + 2) if n == 0xFFFF else (b[pos + 2:pos + 2 + n], pos + 2 + n)
-        if raw is None or t in (0xA5, 0xAD):
-            return raw, pos
-        return raw.decode('utf-16-le' if t in (0xE7, 0xEF) else 'cp1252'), pos
+    if t == 0x26:  # INTN
+        n = b[pos + 2]
+        return (int.from_bytes(b[pos + 3:pos + 3 + n], 'little', signed=True) if n else None), pos + 3 + n
+    if t == 0xE7:  # NVARCHAR, with its collation
+        n = struct.unpack_from('<H', b, pos + 8)[0]
+        if n == 0xFFFF:
+            return None, pos + 10
+        return b[pos + 10:pos + 10 + n].decode('utf-16-le'), pos + 10 + n
     raise SqlError(8016, 'The stand-in does not read parameters of TDS type 0x%02X.' % t)
 
 
