@@ -295,7 +295,7 @@ def run(s, sql, params, res):
         return run_batch(s, unliteral(m.group(1)), params, res)
     m = match(r'exec(?:ute)?\s+' + r'((?:' + NAME + r'\.){0,2}' + NAME + r')(.*)')
     if m:
-        return call(s, m.group(1), arguments(m.group(4), params), params, res)
+        return call(s, m.group(1), arguments(m.group(4), params), res)
     m = match(r'backup\s+database\s+' + NAME + r'\s+to\s+disk\s*=\s*' + LITERAL + r'(?:\s+with\s+format)?')
     if m:
         backup_database(unquote(m.group(1)), unliteral(m.group(2)))
@@ -325,21 +325,20 @@ def run(s, sql, params, res):
 def arguments(text, params):
     """The arguments of an EXEC: literals, numbers, words and @variables, each maybe named."""
     args = []
-    for name, string, other in re.findall(r"\s*(?:(@\w+)\s*=\s*)?(?:" + LITERAL + r"|([^,\s]+))\s*,?", text):
+    for _, string, other in re.findall(r"\s*(?:(@\w+)\s*=\s*)?(?:" + LITERAL + r"|([^,\s]+))\s*,?", text):
         if other and other.startswith('@'):
             value = params.get(other[1:])
         elif other:
             value = int(other) if re.match(r'^-?\d+$', other) else other
         else:
             value = unliteral(string)
-        args.append((name, value))
+        args.append(value)
     return args
 
 
-def call(s, name, args, params, res):
+def call(s, name, values, res):
     proc = re.sub(r'(?i)^\[?master\]?\.(\[?dbo\]?)?\.', '', name)
     proc = unquote(proc).lower()
-    values = [v for _, v in args]
     if proc in SYSTEM:
         return SYSTEM[proc](s, values, res)
     db = master()
@@ -518,7 +517,7 @@ def execute(session, kind, data):
                 bind = dict((n.lstrip('@'), v) for n, v in params[2:])
                 run_batch(session, params[0][1], bind, res)
             else:
-                call(session, proc, params, dict((n.lstrip('@'), v) for n, v in params), res)
+                call(session, proc, [v for _, v in params], res)
     except SqlError as e:
         failure = e
     except (sqlite3.Error, OSError, ValueError, IndexError) as e:
@@ -579,7 +578,7 @@ class Handler(socketserver.BaseRequestHandler):
         return data
 
     def message(self):
-        data, kind, status = b'', None, 0
+        data, status = b'', 0
         while True:
             kind, last, length = struct.unpack('>BBH', self.receive(4))
             self.receive(4)
