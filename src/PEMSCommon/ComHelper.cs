@@ -835,7 +835,7 @@ namespace PEMSCommon
             try
             {
                 //查询当前文件夹中的文件
-                string[] currentFolderStr = Directory.GetFiles(folderName, fileFilter);
+                string[] currentFolderStr = Directory.GetFiles(folderName, string.IsNullOrEmpty(fileFilter) ? "*" : fileFilter);
                 for (int i = 0; i < currentFolderStr.Length; i++)
                 {
                     allFileList.Add(currentFolderStr[i]);

@@ -385,7 +385,11 @@ namespace PEMSCommon
                 string logicalLogName = string.Empty;
                 string physicalFile = string.Empty;
                 GetLogicalFileName(dbFile, ref logicalDataName, ref logicalLogName);
-                GetPhysicalFile(dbName, ref physicalFile);
+                ArrayList dataBases = GetAllDataBase();
+                if (dataBases != null && dataBases.Contains(dbName))
+                    GetPhysicalFile(dbName, ref physicalFile);
+                else
+                    GetPhysicalFile(ref physicalFile);
                 DropDB(dbName);
                 string sql = string.Format("restore database [{0}] from disk = '{1}' with move '{2}' to '{4}\\{5}.mdf' ,move '{3}' to '{4}\\{5}_log.ldf'", EscapeSqlName(dbName), EscapeSqlLiteral(dbFile), EscapeSqlLiteral(logicalDataName), EscapeSqlLiteral(logicalLogName), EscapeSqlLiteral(physicalFile), EscapeSqlLiteral(dbName));
                 ExecuteNonQuery(sql);

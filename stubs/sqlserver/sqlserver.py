@@ -165,11 +165,17 @@ def backup_database(name, disk):
     src.close()
 
 
+def backup_files(disk):
+    if not os.path.isfile(local_path(disk)):
+        raise SqlError(3201, "Cannot open backup device '%s'. Operating system error 2(The system cannot find the file specified.)." % win_path(disk))
+    return files_of(disk)
+
+
 def restore_database(name, disk, moves):
     with LOCK:
         if database_file(name):
             raise SqlError(3154, "The backup set holds a backup of a database other than the existing '%s' database." % name)
-        files = [(logical, moves.get(logical.lower(), path), kind) for logical, path, kind in files_of(disk)]
+        files = [(logical, moves.get(logical.lower(), path), kind) for logical, path, kind in backup_files(disk)]
         new_files(files)
         src, dst = sqlite3.connect(local_path(disk)), sqlite3.connect(local_path(files[0][1]))
         src.backup(dst)
@@ -302,7 +308,7 @@ def run(s, sql, params, res):
         return res.append(('done',))
     m = match(r'restore\s+filelistonly\s+from\s+disk\s*=\s*' + LITERAL)
     if m:
-        rows = files_of(unliteral(m.group(1)))
+        rows = backup_files(unliteral(m.group(1)))
         return res.append(('rows', ['LogicalName', 'PhysicalName', 'Type'], rows))
     m = match(r'restore\s+database\s+' + NAME + r'\s+from\s+disk\s*=\s*' + LITERAL + r'((?:\s*,?\s*(?:with\s+)?move\s+' + LITERAL + r'\s+to\s+' + LITERAL + r')*)')
     if m:
@@ -402,7 +408,10 @@ def xp_cmdshell(s, values, res):
                               "because this component is turned off as part of the security configuration for this server.")
     command = str(values[0]).replace('\\', '/')
     command = re.sub(r'(?<![A-Za-z0-9])([A-Za-z]):/', lambda m: os.path.join(ROOT, m.group(1).upper()) + '/', command)
-    out = subprocess.run(['/bin/sh', '-c', command], cwd=ROOT, stdout=subprocess.PIPE, stderr=subprocess.STDOUT).stdout
+    command = re.sub(r'(?i)^(\s*)(mkdir|md)(?=\s)', r'\1mkdir -p', command)  # cmd's mkdir makes missing parents
+    path = os.path.dirname(os.path.abspath(__file__)) + os.pathsep + os.environ.get('PATH', '')  # net beside this file
+    out = subprocess.run(['/bin/sh', '-c', command], cwd=ROOT, env=dict(os.environ, PATH=path),
+                         stdout=subprocess.PIPE, stderr=subprocess.STDOUT).stdout
     if len(values) > 1 and str(values[1]).lower() == 'no_output':
         return res.append(('done',))
     res.append(('rows', ['output'], [(line,) for line in out.decode('utf-8', 'replace').splitlines()]))
@@ -457,7 +466,9 @@ def encode(kind, v):
     if kind in ('int', 'bigint', 'float'):
         if v is None:
             return b'\x00'
-        return {'int': b'\x04' + struct.pack('<i', v), 'bigint': b'\x08' + struct.pack('<q', v), 'float': b'\x08' + struct.pack('<d', v)}[kind]
+        if kind == 'int':
+            return b'\x04' + struct.pack('<i', v)
+        return b'\x08' + struct.pack('<q' if kind == 'bigint' else '<d', v)
     if v is None:
         return b'\xff' * 8
     data = v if kind == 'binary' else ucs2(str(v))
@@ -473,12 +484,14 @@ def result_set(columns, rows):
 
 
 def read_value(b, pos):
-    """One RPC parameter value, of the types SqlClient sends for int and string values: TYPE_INFO,
-    then the value."""
+    """One RPC parameter value, of the types SqlClient sends for int, long, double, bool and string
+    values: TYPE_INFO, then the value."""
     t = b[pos]
-    if t == 0x26:  # INTN
-        n = b[pos + 2]
-        return (int.from_bytes(b[pos + 3:pos + 3 + n], 'little', signed=True) if n else None), pos + 3 + n
+    if t in (0x26, 0x68, 0x6D):  # INTN, BITN, FLTN: the largest size, then the value's size and bytes
+        n, data = b[pos + 2], b[pos + 3:pos + 3 + b[pos + 2]]
+        if t == 0x6D and n:
+            return struct.unpack('<d' if n == 8 else '<f', data)[0], pos + 3 + n
+        return (int.from_bytes(data, 'little', signed=True) if n else None), pos + 3 + n
     if t == 0xE7:  # NVARCHAR, with its collation
         n = struct.unpack_from('<H', b, pos + 8)[0]
         if n == 0xFFFF:

@@ -19,6 +19,8 @@ namespace PEMSCommon.Tests
                 Assert.Equal(new[] { "one.txt", "three.log", "two.txt" }, ComHelper.GetAllFilesByFolder(a, true).Cast<string>().Select(Path.GetFileName).OrderBy(n => n));
                 Assert.Equal(new[] { "one.txt", "two.txt" }, ComHelper.GetAllFilesByFolder(a, "*.txt", true).Cast<string>().Select(Path.GetFileName).OrderBy(n => n));
                 Assert.Single(ComHelper.GetAllFilesByFolder(a, "*", false));
+                Assert.Equal(3, ComHelper.GetAllFilesByFolder(a, "", true).Count);
+                Assert.Equal(3, ComHelper.GetAllFilesByFolder(a, null, true).Count);
                 Assert.Empty(ComHelper.GetAllFilesByFolder(dir.File("none"), true));
 
                 string b = Path.Combine(dir.Path, "b");

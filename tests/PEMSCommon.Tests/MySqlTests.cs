@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace PEMSCommon.Tests
@@ -60,6 +61,26 @@ namespace PEMSCommon.Tests
                     Assert.Null(db.GetVersionMySql(name));
                     Assert.True(db.RestoreDBMySql(name, dump));
                     Assert.Equal("2.5.0", db.GetVersionMySql(name));
+                }
+            }
+            finally
+            {
+                db.DropDBMySql(name);
+            }
+        }
+
+        [Fact]
+        public void BackquotedNamesReachTheServer()
+        {
+            string name = NewName();
+            db.CreateDBMySql(name);
+            try
+            {
+                Assert.True(db.ExecutMySql(string.Format("create table {0}.`order` (i int); insert into {0}.`order` values (7)", name)));
+                using (var con = new MySqlConnection(string.Format("server={0};port={1};uid={2};pwd={3}", Host, Port, User, Pwd)))
+                {
+                    con.Open();
+                    Assert.Equal(7, Convert.ToInt32(new MySqlCommand(string.Format("select i from {0}.`order`", name), con).ExecuteScalar()));
                 }
             }
             finally

@@ -109,11 +109,22 @@ namespace PEMSCommon.Tests
         }
 
         [Fact]
+        public void QueryReadsBigintAndFloatValues()
+        {
+            pi.Query(typeof(string), "create table Big (b bigint, f float); insert into Big values (5000000000, 0.5), (null, 1.25)");
+            Assert.Equal(new object[] { 5000000000L }, pi.Query(typeof(long), "select b from Big where b is not null"));
+            Assert.Equal(new object[] { 5000000000L, null }, pi.Query(typeof(long?), "select b from Big order by f"));
+            Assert.Equal(new object[] { 0.5, 1.25 }, pi.Query(typeof(double), "select f from Big order by f"));
+        }
+
+        [Fact]
         public void QueryBindsParametersAndUsesTheSetValueHandler()
         {
             var found = pi.Query(typeof(string), "select meter_name from Meter where reading > @min and note = @note",
                 listParam: new List<DbParameter> { new SqlParameter("@min", 5), new SqlParameter("@note", "first") });
             Assert.Equal(new object[] { "m1" }, found);
+            Assert.Equal(new object[] { "m1" }, pi.Query(typeof(string), "select meter_name from Meter where reading < @limit",
+                listParam: new List<DbParameter> { new SqlParameter("@limit", 15.5) }));
 
             var set = new List<string>();
             PiDbSQLServer.InitDelegate_DbSetValue(typeof(Meter), (target, property, value) => set.Add(property + "=" + value));
@@ -177,6 +188,22 @@ namespace PEMSCommon.Tests
             Assert.True(db.RestoreDB(name, bak));
             Assert.Equal(new object[] { 3 }, pi.Query(typeof(int), "select count(*) from Meter"));
             Assert.Contains(name, db.GetAllDataBase().Cast<string>());
+
+            string missing = @"C:\backup\" + name + "none.bak";
+            Assert.False(db.RestoreDB(name, missing));
+            Assert.False(File.Exists(Local(missing)));
+            Assert.Equal(new object[] { 3 }, pi.Query(typeof(int), "select count(*) from Meter"));
+        }
+
+        [Fact]
+        public void BackupIsRestoredAfterTheDatabaseIsDropped()
+        {
+            string bak = @"C:\backup\" + name + ".bak";
+            Assert.True(db.BackupDB(name, bak));
+            SqlConnection.ClearAllPools();
+            Assert.True(db.DropDB(name));
+            Assert.True(db.RestoreDB(name, bak));
+            Assert.Equal(new object[] { "m1", "m2", "m3" }, pi.Query(typeof(string), "select meter_name from Meter order by meter_name"));
         }
 
         [Fact]
@@ -211,16 +238,17 @@ namespace PEMSCommon.Tests
         [Fact]
         public void CommandsRunWithXpCmdshellSwitchedOnOnlyForThem()
         {
-            string dir = @"C:\tree\" + name + @"\made";
-            Directory.CreateDirectory(Local(@"C:\tree\" + name));
+            string dir = @"C:\tree\" + name + @"\made\deeper";
             Assert.True(pi.CreateDir(dir));
             Assert.True(Directory.Exists(Local(dir)));
             Assert.Null(pi.Query(typeof(string), "EXEC xp_cmdshell 'echo on'"));
 
-            var created = pi.DiskMapCreate("Z", @"\\server\share", "user", "pwd");
-            Assert.Contains("net", Assert.Single(created));
-            var deleted = pi.DiskMapDelete("Z:");
-            Assert.Contains("net", Assert.Single(deleted));
+            Assert.Equal(new[] { "The command completed successfully." }, pi.DiskMapCreate("Z", @"\\server\share", "user", "pwd"));
+            Assert.Contains(@"Z:\", pi.Query_Roots());
+            Assert.Contains(pi.Query_RootsEx(), r => r.subdirectory == "Z:");
+            Assert.Equal(new[] { "Z: was deleted successfully." }, pi.DiskMapDelete("Z:"));
+            Assert.DoesNotContain(@"Z:\", pi.Query_Roots());
+            Assert.Contains("could not be found", pi.DiskMapDelete("Z:").First());
             Assert.Null(pi.Query(typeof(string), "EXEC xp_cmdshell 'echo on'"));
         }
     }
