@@ -488,7 +488,8 @@ def read_value(b, pos):
     values: TYPE_INFO, then the value."""
     t = b[pos]
     if t in (0x26, 0x68, 0x6D):  # INTN, BITN, FLTN: the largest size, then the value's size and bytes
-        n, data = b[pos + 2], b[pos + 3:pos + 3 + b[pos + 2]]
+        n = b[pos + 2]
+        data = b[pos + 3:pos + 3 + n]
         if t == 0x6D and n:
             return struct.unpack('<d' if n == 8 else '<f', data)[0], pos + 3 + n
         return (int.from_bytes(data, 'little', signed=True) if n else None), pos + 3 + n

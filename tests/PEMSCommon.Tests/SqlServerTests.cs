@@ -200,7 +200,6 @@ namespace PEMSCommon.Tests
         {
             string bak = @"C:\backup\" + name + ".bak";
             Assert.True(db.BackupDB(name, bak));
-            SqlConnection.ClearAllPools();
             Assert.True(db.DropDB(name));
             Assert.True(db.RestoreDB(name, bak));
             Assert.Equal(new object[] { "m1", "m2", "m3" }, pi.Query(typeof(string), "select meter_name from Meter order by meter_name"));
