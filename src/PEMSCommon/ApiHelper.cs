@@ -171,20 +171,24 @@ namespace PEMSCommon
             // Sums the Capacity of each memory module reported by WMI, in bytes, and divides by
             // 1024 twice to get MB; for example, two 8 GB modules give 8192 + 8192 = 16384.
             // Modules with no Capacity are skipped.
-            ManagementClass class_Mem = new ManagementClass("Win32_PhysicalMemory");
-            ManagementObjectCollection moreMemery = class_Mem.GetInstances();
-
-            ulong TotalMemory = 0;
-            foreach (ManagementObject mo in moreMemery)
+            using (ManagementClass class_Mem = new ManagementClass("Win32_PhysicalMemory"))
+            using (ManagementObjectCollection moreMemery = class_Mem.GetInstances())
             {
-                if (mo["Capacity"] != null)
+                ulong TotalMemory = 0;
+                foreach (ManagementObject mo in moreMemery)
                 {
-                    // The cast to ulong depends on WMI returning Capacity as a UInt64.
-                    ulong MemSingle = ((ulong)mo["Capacity"]) / 1024 / 1024;
-                    TotalMemory += MemSingle;
+                    using (mo)
+                    {
+                        if (mo["Capacity"] != null)
+                        {
+                            // The cast to ulong depends on WMI returning Capacity as a UInt64.
+                            ulong MemSingle = ((ulong)mo["Capacity"]) / 1024 / 1024;
+                            TotalMemory += MemSingle;
+                        }
+                    }
                 }
+                return TotalMemory;
             }
-            return TotalMemory;
         }
 
         /// <summary>
@@ -198,23 +202,25 @@ namespace PEMSCommon
             // Stopped state; then polls once a second for as long as the status stays
             // StartPending, with no upper time limit.
             System.Threading.Thread.Sleep(2000);
-            ServiceController myService = new ServiceController(serviceName);
-            // Refresh is required inside the loop because ServiceController caches Status; without
-            // it the loop would keep reading the first value.
-            while (myService.Status == ServiceControllerStatus.StartPending)
+            using (ServiceController myService = new ServiceController(serviceName))
             {
-                System.Threading.Thread.Sleep(1000);
-                myService.Refresh();
-            }
-            // Any final state other than Running, including Stopped or Paused, counts as not
-            // started.
-            if (myService.Status == ServiceControllerStatus.Running)
-            {
-                return true;
-            }
-            else
-            {
-                return false;
+                // Refresh is required inside the loop because ServiceController caches Status; without
+                // it the loop would keep reading the first value.
+                while (myService.Status == ServiceControllerStatus.StartPending)
+                {
+                    System.Threading.Thread.Sleep(1000);
+                    myService.Refresh();
+                }
+                // Any final state other than Running, including Stopped or Paused, counts as not
+                // started.
+                if (myService.Status == ServiceControllerStatus.Running)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
             }
         }
 
@@ -246,9 +252,9 @@ namespace PEMSCommon
             ServiceController[] services = ServiceController.GetServices();
             foreach (ServiceController s in services)
             {
-                // Starts every matching service that is not Running, Paused and StartPending
-                // included, and does not wait for it to start.
-                if (s.ServiceName == serviceName && s.Status != ServiceControllerStatus.Running)
+                // Starts a matching service only when it is Stopped, as Start throws in any other
+                // state, and does not wait for it to start.
+                if (s.ServiceName == serviceName && s.Status == ServiceControllerStatus.Stopped)
                 {
                     s.Start();
                 }

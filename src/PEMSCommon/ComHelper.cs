@@ -51,6 +51,8 @@ namespace PEMSCommon
 
         [DllImport("user32.dll", ExactSpelling = true, SetLastError = true)]
         internal static extern bool ExitWindowsEx(int DoFlag, int rea);
+        [DllImport("kernel32.dll", ExactSpelling = true, SetLastError = true)]
+        internal static extern bool CloseHandle(System.IntPtr handle);
         #endregion
 
         /// <summary>
@@ -75,6 +77,7 @@ namespace PEMSCommon
             ok = AdjustTokenPrivileges(htok, false, ref luid,
                         0, IntPtr.Zero, IntPtr.Zero);
             ok = ExitWindowsEx(DoFlag, 0);
+            CloseHandle(htok);
         }
 
         /// <summary>
@@ -363,35 +366,37 @@ namespace PEMSCommon
             bool result = false;
             try
             {
-                RegistryKey regKey = Registry.CurrentUser.OpenSubKey(string.Format("SoftWare\\{0}\\{1}", InstallConfig.ProjectSys, InstallConfig.ProjectName));
-                if (regKey != null)
+                using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(string.Format("SoftWare\\{0}\\{1}", InstallConfig.ProjectSys, InstallConfig.ProjectName)))
                 {
-                    string[] names = regKey.GetValueNames();
-                    foreach (string name in names)
+                    if (regKey != null)
                     {
-                        if (name == "SetupFile")
+                        string[] names = regKey.GetValueNames();
+                        foreach (string name in names)
                         {
-                            // Every value other than SetupFile is read back as one item. Type is
-                            // parsed with case ignored and must be an IType member, or the catch
-                            // returns false after some items have already been added.
-                            InstallConfig.ProjectFile = regKey.GetValue(name).ToString();
-                        }
-                        else
-                        {
-                            ItemEntity itemEntity = new ItemEntity { SetupNo = 0, Name = name };
-                            string[] values = regKey.GetValue(name).ToString().Split(',');
-                            for (int i = 0; i < values.Length; i++)
+                            if (name == "SetupFile")
                             {
-                                itemEntity.SetupEntity.Add(new SetupEntity
-                                                               {
-                                                                   Type = (IType)System.Enum.Parse(typeof(IType), values[i].Split(':')[0], true),
-                                                                   Name = (values[i].Split(':')[1])
-                                                               });
+                                // Every value other than SetupFile is read back as one item. Type is
+                                // parsed with case ignored and must be an IType member, or the catch
+                                // returns false after some items have already been added.
+                                InstallConfig.ProjectFile = regKey.GetValue(name).ToString();
                             }
-                            InstallConfig.ItemEntity.Add(itemEntity);
+                            else
+                            {
+                                ItemEntity itemEntity = new ItemEntity { SetupNo = 0, Name = name };
+                                string[] values = regKey.GetValue(name).ToString().Split(',');
+                                for (int i = 0; i < values.Length; i++)
+                                {
+                                    itemEntity.SetupEntity.Add(new SetupEntity
+                                                                   {
+                                                                       Type = (IType)System.Enum.Parse(typeof(IType), values[i].Split(':')[0], true),
+                                                                       Name = (values[i].Split(':')[1])
+                                                                   });
+                                }
+                                InstallConfig.ItemEntity.Add(itemEntity);
+                            }
                         }
+                        result = true;
                     }
-                    result = true;
                 }
             }
             catch (Exception ex)
@@ -605,6 +610,7 @@ namespace PEMSCommon
             try
             {
                 p.Start();   //启动程序
+                p.BeginErrorReadLine();   //读走错误输出，免得写满管道后阻塞
                 //向cmd窗口发送输入信息
                 p.StandardInput.WriteLine(commandText);
                 p.StandardInput.WriteLine("exit");
@@ -642,6 +648,7 @@ namespace PEMSCommon
             try
             {
                 p.Start();   //启动程序
+                p.BeginErrorReadLine();   //读走错误输出，免得写满管道后阻塞
                 //向cmd窗口发送输入信息
                 p.StandardInput.WriteLine(commandText);
                 p.StandardInput.WriteLine("exit");
@@ -677,6 +684,7 @@ namespace PEMSCommon
             try
             {
                 p.Start();   //启动exe
+                p.BeginErrorReadLine();   //读走错误输出，免得写满管道后阻塞
                 //向cmd窗口发送输入信息
                 p.StandardInput.WriteLine(arguments);
                 p.StandardInput.WriteLine("exit");

@@ -310,7 +310,7 @@ namespace PEMSCommon
                     use master;
                     if not exists (select * from sysobjects where id = object_id('KillConn') and type='P') EXEC('
 	                    CREATE PROCEDURE KillConn
-		                    @dbname varchar(20)
+		                    @dbname sysname
 	                    AS
 	                    BEGIN
 		
@@ -323,7 +323,7 @@ namespace PEMSCommon
 		                    fetch next from getspid into @spid
 		                    while @@fetch_status<>-1
 		                    begin
-		                    exec(''kill ''+@spid)
+		                    exec(''kill ''+cast(@spid as varchar(10)))
 		                    fetch next from getspid into @spid
 		                    end
 		                    close getspid
@@ -409,24 +409,26 @@ namespace PEMSCommon
         /// <param name="logicalLogName">log逻辑文件名</param>
         private void GetLogicalFileName(string dbFile, ref string logicalDataName, ref string logicalLogName)
         {
-            SqlConnection conn = getcon();
-            conn.Open();
-            SqlCommand cmd = new SqlCommand(string.Format("restore filelistonly from disk='{0}'", EscapeSqlLiteral(dbFile)), conn);
-            SqlDataReader sdr = cmd.ExecuteReader();
-            while (sdr.Read())
+            using (SqlConnection conn = getcon())
             {
-                switch ((sdr["Type"].ToString()))
+                conn.Open();
+                SqlCommand cmd = new SqlCommand(string.Format("restore filelistonly from disk='{0}'", EscapeSqlLiteral(dbFile)), conn);
+                SqlDataReader sdr = cmd.ExecuteReader();
+                while (sdr.Read())
                 {
-                    case "D":
-                        logicalDataName = sdr["LogicalName"].ToString();
-                        break;
-                    case "L":
-                        logicalLogName = sdr["LogicalName"].ToString();
-                        break;
+                    switch ((sdr["Type"].ToString()))
+                    {
+                        case "D":
+                            logicalDataName = sdr["LogicalName"].ToString();
+                            break;
+                        case "L":
+                            logicalLogName = sdr["LogicalName"].ToString();
+                            break;
+                    }
                 }
+                sdr.Close();
+                conn.Close();
             }
-            sdr.Close();
-            conn.Close();
         }
         /// <summary>
         /// 根据数据库名或者模板DB将物理文件名路径进行返回
@@ -451,17 +453,19 @@ namespace PEMSCommon
         {
             string physicalPath = string.Empty;
             string sql = string.Format("use [{0}];exec sp_helpfile;", EscapeSqlName(dbName));
-            SqlConnection conn = getcon();
-            conn.Open();
-            SqlCommand cmd = new SqlCommand(sql, conn);
-            SqlDataReader sdr = cmd.ExecuteReader();
-            while (sdr.Read())
+            using (SqlConnection conn = getcon())
             {
-                physicalPath = sdr["filename"].ToString();
-                break;
+                conn.Open();
+                SqlCommand cmd = new SqlCommand(sql, conn);
+                SqlDataReader sdr = cmd.ExecuteReader();
+                while (sdr.Read())
+                {
+                    physicalPath = sdr["filename"].ToString();
+                    break;
+                }
+                sdr.Close();
+                conn.Close();
             }
-            sdr.Close();
-            conn.Close();
             return physicalPath.Substring(0, physicalPath.LastIndexOf("\\"));
         }
 
@@ -506,7 +510,7 @@ namespace PEMSCommon
         /// 执行SQL
         /// </summary>
         /// <param name="sql">sql语句</param>
-        /// <returns>成功、失败</returns>
+        /// <returns>影响的行数，失败时抛出异常</returns>
         private int ExecuteNonQuery(string sql)
         {
             SqlConnection com = getcon();
@@ -523,7 +527,7 @@ namespace PEMSCommon
             catch (Exception ex)
             {
                 LogHelper.WriteLog("执行sql失败,sql:" + sql, ex);
-                return result;
+                throw;
             }
             finally
             {

@@ -27,7 +27,7 @@ namespace PEMSCommon
             file.SetAccessControl(fs);
         }
         /// <summary>
-        /// 文件夹权限设置
+        /// 文件夹权限设置：本机Users组（已登录的账户）可修改文件夹及其内容，但不能改权限和所有者
         /// </summary>
         /// <param name="FolderPath">文件夹位置</param>
         /// <returns>设置成功，返回True</returns>
@@ -36,8 +36,8 @@ namespace PEMSCommon
             InheritanceFlags Inherits = InheritanceFlags.ContainerInherit |
                                         InheritanceFlags.ObjectInherit;
 
-            return SetFolderACL(FolderPath, "Everyone",
-                                FileSystemRights.FullControl,
+            return SetFolderACL(FolderPath, "Users",
+                                FileSystemRights.Modify,
                                 AccessControlType.Allow, Inherits,
                                 PropagationFlags.None,
                                 AccessControlModification.Add);

@@ -880,13 +880,18 @@ namespace PEMSCommon
 
             // Names are escaped for [brackets] and paths for '...' literals. The logical file
             // names are the file names without extension, for example D:\Data\Pems.mdf gives
-            // [Pems]. Both statements are sent as one batch, so SIMPLE recovery is set only if
-            // CREATE DATABASE succeeded.
+            // [Pems]; a log file of the same name (D:\Data\Pems.ldf) gives [Pems_log], as two
+            // files cannot share a logical name. Both statements are sent as one batch, so SIMPLE
+            // recovery is set only if CREATE DATABASE succeeded.
+            string dataName = FileHelper.GetFileNameWithoutExtension(fileData);
+            string logName = FileHelper.GetFileNameWithoutExtension(fileLog);
+            if (string.Equals(dataName, logName, StringComparison.OrdinalIgnoreCase))
+                logName += "_log";
             string sql = string.Format(@"CREATE DATABASE [{0}] ON (NAME=[{1}], FILENAME='{2}') LOG ON (NAME=[{3}], FILENAME='{4}')
                 ALTER DATABASE [{0}] SET RECOVERY SIMPLE"
             , EscapeSqlName(dbName)
-            , EscapeSqlName(FileHelper.GetFileNameWithoutExtension(fileData)), EscapeSqlLiteral(fileData)
-            , EscapeSqlName(FileHelper.GetFileNameWithoutExtension(fileLog)), EscapeSqlLiteral(fileLog));
+            , EscapeSqlName(dataName), EscapeSqlLiteral(fileData)
+            , EscapeSqlName(logName), EscapeSqlLiteral(fileLog));
 
             return ExecuteNonQuery_NoTransaction(sql, null, false);
         }

@@ -33,8 +33,8 @@ namespace PEMSCommon
         }
 
         /// <summary>
-        /// Lines are joined with no separator, so line breaks inside text content are gone before
-        /// parsing.
+        /// Lines are read one by one and joined again with line breaks, so text content and tags
+        /// that span lines stay as they were.
         /// </summary>
         public static T XMLDeserializeByFile<T>(string fileName)
         {
@@ -45,7 +45,7 @@ namespace PEMSCommon
             string lineStr = rd.ReadLine();
             while (lineStr != null)
             {
-                retStr.Append(lineStr);
+                retStr.AppendLine(lineStr);
                 lineStr = rd.ReadLine();
             }
 
@@ -103,7 +103,7 @@ namespace PEMSCommon
             string lineStr = rd.ReadLine();
             while (lineStr != null)
             {
-                retString.Append(lineStr);
+                retString.AppendLine(lineStr);
                 lineStr = rd.ReadLine();
             }
 

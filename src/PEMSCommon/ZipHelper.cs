@@ -88,19 +88,21 @@ namespace PEMSCommon
                     }
                     if (fileName != string.Empty)
                     {
-                        FileStream streamWriter = File.Create(GetEntryPath(_Directory, entry.Name));
-                        int size = 2048;
-                        byte[] data = new byte[2048];
-                        while (true)
+                        using (FileStream streamWriter = File.Create(GetEntryPath(_Directory, entry.Name)))
                         {
-                            size = s.Read(data, 0, data.Length);
-                            if (size > 0)
+                            int size = 2048;
+                            byte[] data = new byte[2048];
+                            while (true)
                             {
-                                streamWriter.Write(data, 0, size);
+                                size = s.Read(data, 0, data.Length);
+                                if (size > 0)
+                                {
+                                    streamWriter.Write(data, 0, size);
+                                }
+                                else break;
                             }
-                            else break;
+                            streamWriter.Close();
                         }
-                        streamWriter.Close();
                     }
                 }
                 return true;

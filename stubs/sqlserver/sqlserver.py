@@ -130,6 +130,8 @@ def create_database(name, files):
     with LOCK:
         if database_file(name):
             raise SqlError(1801, "Database '%s' already exists. Choose a different database name." % name)
+        if len(set(logical.lower() for logical, path, kind in files)) < len(files):
+            raise SqlError(1828, 'The logical file name "%s" is already in use. Choose a different name.' % files[-1][0])
         new_files(files)
         register(name, files[0][1])
 

@@ -78,3 +78,9 @@ int ExitWindowsEx(int flags, int reason)
     record("ExitWindowsEx %d", flags);
     return 1;
 }
+
+int CloseHandle(void *handle)
+{
+    record("CloseHandle %d", (int)(intptr_t)handle);
+    return 1;
+}

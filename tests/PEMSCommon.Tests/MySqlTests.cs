@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using MySql.Data.MySqlClient;
 using Xunit;
 
@@ -102,13 +103,23 @@ namespace PEMSCommon.Tests
         }
 
         [Fact]
-        public void CommandsRunThroughTheCommandInterpreter()
+        public async Task CommandsRunThroughTheCommandInterpreter()
         {
             using (var dir = new TestDir())
             {
                 Assert.Contains("pems says hello", ComHelper.RunCmd("echo pems says hello"));
                 Assert.Equal(dir.Path + "\n", ComHelper.RunCmd(dir.Path, "pwd"));
                 Assert.Equal("-n1\n", ComHelper.RunCmdToExe("head", "-n1"));
+
+                // Much error output, which nobody shows, must not fill its pipe and stop the command.
+                const string noisy = "head -c 200000 /dev/zero 1>&2 && echo done";
+                foreach (var job in new Func<string>[] { () => ComHelper.RunCmd(noisy), () => ComHelper.RunCmd(dir.Path, noisy),
+                    () => ComHelper.RunCmdToExe("sh", "-c \"" + noisy + "\"") })
+                {
+                    var run = Task.Run(job);
+                    Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
+                    Assert.Equal("done\n", await run);
+                }
             }
         }
     }

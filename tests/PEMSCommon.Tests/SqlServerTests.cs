@@ -171,10 +171,12 @@ namespace PEMSCommon.Tests
                 Assert.True(File.Exists(Local(@"C:\pems\" + other + ".mdf")));
                 Assert.True(File.Exists(Local(@"C:\pems\" + other + "_log.ldf")));
                 Assert.False(pi.CreateDb(other, @"C:\pems\" + other + ".mdf", @"C:\pems\" + other + "_log.ldf"));
+                Assert.True(pi.CreateDb(other + "S", @"C:\pems\" + other + "S.mdf", @"C:\pems\" + other + "S.ldf"));
             }
             finally
             {
                 db.DropDB(other);
+                db.DropDB(other + "S");
             }
         }
     
@@ -184,6 +186,7 @@ namespace PEMSCommon.Tests
             string bak = @"C:\backup\" + name + ".bak";
             Assert.True(db.BackupDB(name, bak));
             Assert.True(File.Exists(Local(bak)));
+            Assert.False(db.BackupDB(name + "none", bak));
             pi.Query(typeof(string), "delete from Meter");
             Assert.True(db.RestoreDB(name, bak));
             Assert.Equal(new object[] { 3 }, pi.Query(typeof(int), "select count(*) from Meter"));

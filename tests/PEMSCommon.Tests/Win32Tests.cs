@@ -40,6 +40,7 @@ namespace PEMSCommon.Tests
                 "LookupPrivilegeValue SeShutdownPrivilege",
                 "AdjustTokenPrivileges 1 19 2",
                 "ExitWindowsEx " + flags,
+                "CloseHandle 1",
             }, calls);
         }
     }
