@@ -53,12 +53,12 @@ namespace IWshRuntimeLibrary
 	/// marshaler turns it into an IEnumerator so foreach works.
 	/// </summary>
 	[ComVisible(true)]
-	[ClassInterface((short)0)]
+	[ClassInterface(ClassInterfaceType.None)]
 	[Guid("C7C3F5B2-88A3-11D0-ABCB-00A0C90FFFC0")]
 	[ComImport]
 	public class DrivesClass : IDriveCollection, Drives, IEnumerable
 	{
-		[TypeLibFunc(65)]
+		[TypeLibFunc(TypeLibFuncFlags.FRestricted | TypeLibFuncFlags.FHidden)]
 		[DispId(-4)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
@@ -95,7 +95,7 @@ namespace IWshRuntimeLibrary
 	}
 
 	[ComImport]
-	[ClassInterface((short)0)]
+	[ClassInterface(ClassInterfaceType.None)]
 	[DefaultMember("Path")]
 	[Guid("C7C3F5B5-88A3-11D0-ABCB-00A0C90FFFC0")]
 	[ComVisible(true)]
