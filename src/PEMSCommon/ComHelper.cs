@@ -121,10 +121,9 @@ namespace PEMSCommon
                 ManagementScope scope = new ManagementScope("\\\\localhost", conn);
                 ObjectQuery objectquery = new ObjectQuery("select AddressWidth from Win32_Processor");
                 ManagementObjectSearcher query = new ManagementObjectSearcher(scope, objectquery);
-                foreach (ManagementBaseObject share in query.Get())
+                foreach (ManagementBaseObject processor in query.Get())
                 {
-                    ManagementObject sImber = (ManagementObject)share;
-                    bit = sImber["AddressWidth"].ToString();
+                    bit = processor["AddressWidth"].ToString();
                 }
                 // If WMI returned no rows, bit is still empty, so Parse throws and the catch
                 // handles it.
@@ -133,9 +132,8 @@ namespace PEMSCommon
             catch (Exception ex)
             {
                 LogHelper.WriteLog("获取操作系统位数失败！",ex);
-                // TOKEN_ADJUST_PRIVILEGES equals 0x20, so a failure returns 32 and callers see a
-                // 32-bit system.
-                return TOKEN_ADJUST_PRIVILEGES;
+                // A failure returns 32, so callers see a 32-bit system.
+                return 32;
             }
         }
 
