@@ -919,12 +919,12 @@ namespace PEMSCommon
                 Process[] aProcesses = Process.GetProcesses();
                 foreach (Process p in aProcesses)
                 {
-                    foreach (var itemName in listName)
+                    foreach (string itemName in listName)
                     {
                         // This takes the file name without its extension from each path; for
                         // example, C:\app\svc.exe gives svc. A path whose file name has no dot
                         // makes Substring throw.
-                        string name = ((string)itemName).Substring(((string)itemName).LastIndexOf("\\") + 1).Substring(0, ((string)itemName).Substring(((string)itemName).LastIndexOf("\\") + 1).LastIndexOf("."));
+                        string name = itemName.Substring(itemName.LastIndexOf("\\") + 1).Substring(0, itemName.Substring(itemName.LastIndexOf("\\") + 1).LastIndexOf("."));
                         if (string.Compare(p.ProcessName, name, true) == 0)
                         {
                             // A single failing Kill, for example on an access-denied process,
